@@ -2,7 +2,7 @@
  * Common ground for the tests: a data folder, a machine registry and a stub log of this run's own,
  * fake processes named like the ones the jobs look for, and ways to drive AppForm as a user does
  * (clicks, keys, tray items, a Yes to a question). Each test starts with no settings, no backup
- * and an empty log, and closes what it opened.
+ * and an empty log, and closes what it opened and puts back the registry values it changed.
  */
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,8 @@ public abstract class Ui : IDisposable
     {
         foreach (Form f in forms) if (!f.IsDisposed) f.Close();
         HudForm.StopHud();
+        // HKCU is Mono's own store of this user, so what a test changed there is put back.
+        RegSafe.Restore();
         foreach (Process p in procs) { try { p.Kill(); } catch { } p.Dispose(); }
         Pump(50);
     }
