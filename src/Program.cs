@@ -18,7 +18,6 @@ internal static class Program
             return;
         }
         Application.EnableVisualStyles();
-        Application.SetCompatibleTextRenderingDefault(false);
         Application.Run(new AppForm());
     }
 }
