@@ -42,7 +42,6 @@ internal static class Native
     {
         [FieldOffset(36)] public short dmSize;
         [FieldOffset(40)] public int dmFields;
-        [FieldOffset(104)] public int dmBitsPerPel;
         [FieldOffset(108)] public int dmPelsWidth;
         [FieldOffset(112)] public int dmPelsHeight;
         [FieldOffset(120)] public int dmDisplayFrequency;

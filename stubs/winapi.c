@@ -283,38 +283,23 @@ int GetClientRect(void *hwnd, RECT *r)
     return ok != 0;
 }
 
-void *FindWindow(const char *cls, const char *name)
+void *FindWindow(const char *cls, const char *name)   /* by class, the only way the app asks */
 {
     Display *d;
     Window root, parent, *kids = NULL, found = 0;
     unsigned n = 0;
     XClassHint ch;
-    char *wname;
-    int match;
 
     pthread_mutex_lock(&q_lock);
-    if ((d = query_display())) {
+    if (cls && (d = query_display())) {
         trap_begin(d);
         if (XQueryTree(d, DefaultRootWindow(d), &root, &parent, &kids, &n)) {
-            while (n-- > 0 && !found) {   /* topmost first, like the Windows z-order */
-                match = 1;
-                if (cls) {
-                    match = 0;
-                    if (XGetClassHint(d, kids[n], &ch)) {
-                        match = ch.res_class && !strcmp(ch.res_class, cls);
-                        XFree(ch.res_name);
-                        XFree(ch.res_class);
-                    }
+            while (n-- > 0 && !found)     /* topmost first, like the Windows z-order */
+                if (XGetClassHint(d, kids[n], &ch)) {
+                    if (ch.res_class && !strcmp(ch.res_class, cls)) found = kids[n];
+                    XFree(ch.res_name);
+                    XFree(ch.res_class);
                 }
-                if (match && name) {
-                    match = 0;
-                    if (XFetchName(d, kids[n], &wname) && wname) {
-                        match = !strcmp(wname, name);
-                        XFree(wname);
-                    }
-                }
-                if (match) found = kids[n];
-            }
             if (kids) XFree(kids);
         }
         trap_end(d);
