@@ -461,17 +461,18 @@ internal sealed class AppForm : Form
     }
 
     /// <summary>
-    /// Creates flat buttons with a fixed 248 by 44 size. Hovering adds 18 to the red channel,
-    /// capped at 255, and leaving restores the captured original color; for example, (40, 22, 26)
-    /// becomes (58, 22, 26) on hover.
+    /// Creates flat buttons with a fixed 248 by 44 size. Hovering adds 18 to the red channel of the
+    /// current color, capped at 255, and leaving restores that color unless a click changed it
+    /// meanwhile; for example, (40, 22, 26) becomes (58, 22, 26) on hover.
     /// </summary>
     private Button MakeBtn(string text, Point loc, Color back, Color fore)
     {
         Button b = new Button { Text = text, Font = Theme.Display(10f, FontStyle.Bold), Size = new Size(248, 44), Location = loc, FlatStyle = FlatStyle.Flat, BackColor = back, ForeColor = fore, Cursor = Cursors.Hand };
         b.FlatAppearance.BorderSize = 1;
         b.FlatAppearance.BorderColor = Color.FromArgb(120, 48, 54);
-        b.MouseEnter += delegate { b.BackColor = Color.FromArgb(Math.Min(255, back.R + 18), back.G, back.B); };
-        b.MouseLeave += delegate { b.BackColor = back; };
+        Color rest = back, hot = back;
+        b.MouseEnter += delegate { rest = b.BackColor; hot = Color.FromArgb(Math.Min(255, rest.R + 18), rest.G, rest.B); b.BackColor = hot; };
+        b.MouseLeave += delegate { if (b.BackColor == hot) b.BackColor = rest; };
         return b;
     }
 

@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 // UltraLeve assistant — offline, in-app only, tuned for live FPS. No OpenAI / internet.
 internal static class Assist
@@ -203,7 +204,7 @@ internal static class Assist
     {
         // The table is rebuilt on every call. Keys are lower case because n is already normalised.
         // The comparer affects only key lookup, which never happens here: the loop below scans
-        // every entry with a case-sensitive substring search.
+        // every entry with a case-sensitive search.
         var map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         map["mon bazou"] = "Mon Bazou";
         map["bazou"] = "Mon Bazou";
@@ -248,11 +249,11 @@ internal static class Assist
         map["pubg"] = "PUBG";
         map["tarkov"] = "Escape from Tarkov";
         map["witcher"] = "The Witcher 3";
-        // The first entry found in n, in enumeration order, wins. Short keys such as "ark", "cod",
-        // "lol" and "rust" also match inside unrelated words; for example, "parking" returns the
-        // "ark" entry.
+        // The first entry found in n, in enumeration order, wins. A key must not touch a letter on
+        // either side, so "codigo" or "frustrado" don't match "cod" or "rust", while "gta5" still
+        // matches "gta".
         foreach (var kv in map)
-            if (n.IndexOf(kv.Key, StringComparison.Ordinal) >= 0)
+            if (Regex.IsMatch(n, "(?<![a-z])" + Regex.Escape(kv.Key) + "(?![a-z])"))
                 return kv.Value;
         return null;
     }
@@ -267,11 +268,13 @@ internal static class Assist
         string r = raw.ToLowerInvariant();
         string[] bits = { "deixar o ", "deixar a ", "no jogo ", "o jogo ", "pro jogo ", "para o " };
         // Markers are tried in list order, not by position in the text, and only the first
-        // occurrence of each is used.
+        // occurrence of each is used. Past the two "deixar" markers a title is taken only from a
+        // question about performance, so "o atalho nao funciona no jogo quando..." keeps its
+        // keyword answer.
         foreach (string b in bits)
         {
             int i = r.IndexOf(b, StringComparison.Ordinal);
-            if (i >= 0)
+            if (i >= 0 && (b.StartsWith("deixar", StringComparison.Ordinal) || WantsLive(n)))
             {
                 string rest = raw.Substring(i + b.Length).Trim();
                 // Keeps the text up to the first " mais", " no ", " com ", " para" or "?", and

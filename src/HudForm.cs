@@ -58,7 +58,11 @@ internal sealed class HudForm : Form
         bool game = false;
         foreach (Process p in Process.GetProcesses())
             using (p)
-                if (Array.IndexOf(Engine.Games, p.ProcessName.ToLowerInvariant()) >= 0) game = true;
+            {
+                // A process that exits while the list is read throws on ProcessName.
+                try { if (Array.IndexOf(Engine.Games, p.ProcessName.ToLowerInvariant()) >= 0) game = true; }
+                catch { }
+            }
         text.Text = "CPU " + Native.CpuPercent() + "%   RAM " + Native.RamPercent() + "%\r\nJOGO " + (game ? "ON" : "OFF");
     }
 

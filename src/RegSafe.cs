@@ -27,8 +27,10 @@ internal static class RegSafe
 
     /// <summary>
     /// Each line has the form ROOT|path|name|kind|value. Kind X means the value was absent, D means
-    /// a DWORD stored as signed int text, and S means any other kind stored as text. Any root other
-    /// than LocalMachine is tagged HKCU.
+    /// a DWORD stored as signed int text, Q a QWORD as long text, B binary as Base64, S a string as
+    /// text, and T (a string with a line break), E (an expandable string, unexpanded) and M (a
+    /// multi-string, joined by NUL) their UTF-8 text as Base64. Any root other than LocalMachine is
+    /// tagged HKCU.
     /// </summary>
     private static void Remember(RegistryKey root, string path, string name)
     {
@@ -58,6 +60,11 @@ internal static class RegSafe
                         // A DWORD is read back as an int, so a value like 0xFFFFFFFF is stored as
                         // "-1", which int.TryParse in Restore accepts.
                         if (rk == RegistryValueKind.DWord) { kind = "D"; last = ((int)Convert.ToInt64(v)).ToString(); }
+                        else if (rk == RegistryValueKind.QWord) { kind = "Q"; last = Convert.ToInt64(v).ToString(); }
+                        else if (rk == RegistryValueKind.Binary) { kind = "B"; last = Convert.ToBase64String((byte[])v); }
+                        else if (rk == RegistryValueKind.MultiString) { kind = "M"; last = Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Join("\0", (string[])v))); }
+                        else if (rk == RegistryValueKind.ExpandString) { kind = "E"; last = Convert.ToBase64String(Encoding.UTF8.GetBytes((string)k.GetValue(name, "", RegistryValueOptions.DoNotExpandEnvironmentNames))); }
+                        else if (Convert.ToString(v).IndexOfAny(new[] { '\r', '\n' }) >= 0) { kind = "T"; last = Convert.ToBase64String(Encoding.UTF8.GetBytes(Convert.ToString(v))); }
                         else { kind = "S"; last = Convert.ToString(v); }
                     }
                 }
@@ -103,7 +110,8 @@ internal static class RegSafe
             int done = 0, fail = 0;
             foreach (string line in File.ReadAllLines(FilePath))
             {
-                string[] bits = line.Split(new[] { '|' });
+                // At most five fields, so a '|' inside the value stays in it.
+                string[] bits = line.Split(new[] { '|' }, 5);
                 // Lines with fewer than five fields are skipped and counted as neither done nor
                 // failed.
                 if (bits.Length < 5) continue;
@@ -127,6 +135,10 @@ internal static class RegSafe
                             // as done.
                             if (int.TryParse(bits[4], out v)) k.SetValue(bits[2], v, RegistryValueKind.DWord);
                         }
+                        else if (bits[3] == "Q") k.SetValue(bits[2], long.Parse(bits[4]), RegistryValueKind.QWord);
+                        else if (bits[3] == "B") k.SetValue(bits[2], Convert.FromBase64String(bits[4]), RegistryValueKind.Binary);
+                        else if (bits[3] == "M") k.SetValue(bits[2], Encoding.UTF8.GetString(Convert.FromBase64String(bits[4])).Split('\0'), RegistryValueKind.MultiString);
+                        else if (bits[3] == "E" || bits[3] == "T") k.SetValue(bits[2], Encoding.UTF8.GetString(Convert.FromBase64String(bits[4])), bits[3] == "E" ? RegistryValueKind.ExpandString : RegistryValueKind.String);
                         else k.SetValue(bits[2], bits[4], RegistryValueKind.String);
                     }
                     done++;
@@ -137,8 +149,9 @@ internal static class RegSafe
             // ignored.
             try { Engine.Sc("config SysMain start= auto"); Engine.Sc("start SysMain"); }
             catch { }
-            // fail is counted but only done appears in the message.
-            return "Padroes restaurados (" + done + " chaves). Reinicie o PC. Se algo ainda estiver estranho, use Restaurar Sistema do Windows.";
+            // Lines that failed are counted in the message too, so a partial restore isn't shown as
+            // a full one.
+            return "Padroes restaurados (" + done + " chaves" + (fail > 0 ? ", " + fail + " falharam" : "") + "). Reinicie o PC. Se algo ainda estiver estranho, use Restaurar Sistema do Windows.";
         }
         catch (Exception ex) { return "Nao deu para restaurar: " + ex.Message; }
     }

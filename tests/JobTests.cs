@@ -81,11 +81,26 @@ public class JobTests : Ui
         Assert.StartsWith("Ainda nao tem backup", Get<Label>(f, "status").Text);
         SetLm(Mm, "SystemResponsiveness", 20);
         Registry.LocalMachine.CreateSubKey(Mm).DeleteValue("NetworkThrottlingIndex", false);
+        using (RegistryKey g = Registry.LocalMachine.CreateSubKey(Mm + @"\Tasks\Games"))
+        {
+            g.SetValue("GPU Priority", new byte[] { 1, 250 });
+            g.SetValue("Priority", new[] { "a b", "c" });
+            g.SetValue("Scheduling Category", @"%Pasta%\x", RegistryValueKind.ExpandString);
+            g.SetValue("SFIO Priority", 5000000000L, RegistryValueKind.QWord);
+        }
         Press(f, "MIST");
         Press<Button>(f, "OTIMIZAR");
         PressYes(f, "RESTAURAR PADROES");
         Assert.Equal(20, Lm(Mm, "SystemResponsiveness"));
         Assert.Null(Lm(Mm, "NetworkThrottlingIndex"));
+        using (RegistryKey g = Registry.LocalMachine.OpenSubKey(Mm + @"\Tasks\Games"))
+        {
+            Assert.Equal(new byte[] { 1, 250 }, (byte[])g.GetValue("GPU Priority"));
+            Assert.Equal(new[] { "a b", "c" }, (string[])g.GetValue("Priority"));
+            Assert.Equal(@"%Pasta%\x", g.GetValue("Scheduling Category", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            Assert.Equal(RegistryValueKind.ExpandString, g.GetValueKind("Scheduling Category"));
+            Assert.Equal(5000000000L, g.GetValue("SFIO Priority"));
+        }
         Assert.StartsWith("Padroes restaurados", Get<Label>(f, "status").Text);
         Assert.Contains("sc.exe start SysMain", Log());
         Assert.Contains("powercfg.exe -restoredefaultschemes", Log());
@@ -230,6 +245,8 @@ public class JobTests : Ui
         Assert.Contains("voce: deixar o GTA mais live", log.Text);
         Assert.Contains("mist: Plano para deixar GTA V mais live", log.Text);
         Assert.EndsWith("Nao limpe RAM no meio da partida. Isso mata a fluidez.\r\n", log.Text);
+        Assert.StartsWith("Lag/stutter:", Assist.Reply("fico frustrado com lag"));
+        Assert.StartsWith("Ctrl+F2 e o unico jeito", Assist.Reply("O atalho nao funciona no jogo quando eu aperto"));
     }
 
     [Fact]
