@@ -106,7 +106,7 @@ internal static class Theme
                 g.DrawLine(rule, x, y + (large ? 42 : 34), x + (large ? 118 : 92), y + (large ? 42 : 34));
                 // A second, shorter rule sits 3 px below the first when large and 2 px below
                 // otherwise, and it is 36 px long in both sizes.
-                g.DrawLine(rule, x, y + (large ? 45 : 36), x + (large ? 36 : 36), y + (large ? 45 : 36));
+                g.DrawLine(rule, x, y + (large ? 45 : 36), x + 36, y + (large ? 45 : 36));
             }
         }
     }
