@@ -457,7 +457,7 @@ internal sealed class AppForm : Form
         var g = e.Graphics;
         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
         Theme.DrawWeb(g, c.Width - 12, 10, 88, Color.FromArgb(28, 210, 198, 188));
-        Theme.DrawWeb(g, 8, c.Height - 8, 60, Color.FromArgb(18, 196, 32, 46));
+        Theme.DrawWeb(g, 8, c.Height - 8, 60, Color.FromArgb(18, blood));
     }
 
     /// <summary>
@@ -714,7 +714,7 @@ internal sealed class AppForm : Form
         Theme.DrawImageSoft(g, webImg, new Rectangle(0, 0, Width, 72), 0.22f);
         Theme.DrawImageSoft(g, webImg, new Rectangle(-40, 40, 240, 420), 0.18f);
         Theme.DrawWeb(g, 8, 8, 92, Color.FromArgb(55, 220, 210, 200));
-        Theme.DrawWeb(g, 180, 8, 48, Color.FromArgb(40, 196, 32, 46));
+        Theme.DrawWeb(g, 180, 8, 48, Color.FromArgb(40, blood));
         Theme.DrawWeb(g, 14, Height - 18, 80, Color.FromArgb(36, 210, 198, 188));
 
         Theme.DrawMistMark(g, 18, 8, true);
@@ -722,7 +722,7 @@ internal sealed class AppForm : Form
         using (SolidBrush m = new SolidBrush(Theme.Ash))
             g.DrawString("UltraLeve  ·  painel gamer", tag, m, 20, 50);
 
-        using (Pen p = new Pen(Color.FromArgb(70, 196, 32, 46), 1))
+        using (Pen p = new Pen(Color.FromArgb(70, blood), 1))
             g.DrawLine(p, 188, 72, 188, Height - 16);
         using (Font small = Theme.Display(8.5f, FontStyle.Bold))
         using (SolidBrush s = new SolidBrush(Theme.Blood))
