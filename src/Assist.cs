@@ -53,10 +53,6 @@ internal static class Assist
         if (game == null)
             game = GuessTitle(raw, n);
 
-        // Game-first questions get a full plan (this is the main product line).
-        if (game != null && WantsLive(n))
-            return LivePlan(game, n);
-
         // Any detected or guessed game gets the full plan, so the keyword branches below run only
         // when no title was found.
         if (game != null)
