@@ -262,12 +262,12 @@ internal static class Assist
         // Positions found in the lower-cased copy are applied to raw, so the cut assumes
         // lower-casing left every character at the same index.
         string r = raw.ToLowerInvariant();
-        string[] bits = { "deixar o ", "deixar a ", "no jogo ", "o jogo ", "pro jogo ", "para o " };
+        string[] markers = { "deixar o ", "deixar a ", "no jogo ", "o jogo ", "pro jogo ", "para o " };
         // Markers are tried in list order, not by position in the text, and only the first
         // occurrence of each is used. Past the two "deixar" markers a title is taken only from a
         // question about performance, so "o atalho nao funciona no jogo quando..." keeps its
         // keyword answer.
-        foreach (string b in bits)
+        foreach (string b in markers)
         {
             int i = r.IndexOf(b, StringComparison.Ordinal);
             if (i >= 0 && (b.StartsWith("deixar", StringComparison.Ordinal) || WantsLive(n)))
