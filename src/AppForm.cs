@@ -830,8 +830,7 @@ internal sealed class AppForm : Form
         busy = true;
         try
         {
-            string r = Engine.RestoreDefaults();
-            ShowFsMsg(r);
+            ShowFsMsg(Engine.RestoreDefaults());
         }
         catch (Exception ex)
         {

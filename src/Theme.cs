@@ -144,8 +144,7 @@ internal static class Theme
     public static void DrawWebCorners(Graphics g, Rectangle r)
     {
         // The hubs sit just inside three corners of r, so parts of each web extend beyond r.
-        Color soft = Color.FromArgb(48, 210, 198, 188);
-        DrawWeb(g, r.Left + 6, r.Top + 6, 78, soft);
+        DrawWeb(g, r.Left + 6, r.Top + 6, 78, Color.FromArgb(48, 210, 198, 188));
         DrawWeb(g, r.Right - 8, r.Top + 4, 54, Color.FromArgb(32, Blood));
         DrawWeb(g, r.Left + 10, r.Bottom - 8, 70, Color.FromArgb(28, 210, 198, 188));
     }
